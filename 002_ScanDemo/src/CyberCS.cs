@@ -1,6 +1,7 @@
 using System;
 
 using System.Runtime.InteropServices;
+using CyberScExtend;
 
 namespace ScanDemo
 {
@@ -32,7 +33,7 @@ namespace ScanDemo
         /// <summary>
         /// The driver may write back into steps, so the array is marshalled both ways.
         /// </summary>
-        [DllImport("CyberSC.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("CyberSc.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int ScSetupPartScan([In, Out] int[] steps, int numSteps, ScanPartDataCallback fpPartScan);
 
         [DllImport("CyberSc.dll", CallingConvention = CallingConvention.Cdecl)]

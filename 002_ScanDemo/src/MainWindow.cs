@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using CyberScExtend;
 
 namespace ScanDemo
 {
@@ -442,7 +443,7 @@ namespace ScanDemo
         {
             // This constructor wraps the memory at img.pIm instead of copying it. The bitmap is
             // therefore only valid while the callback's buffer is.
-            Bitmap b = new Bitmap(img.wWid, img.wHei, img.wWidBy, m_pixelFormat, img.pIm);
+            Bitmap b = CyberSc.CyberImgToBitmap(ref img);
             if (m_pixelFormat == PixelFormat.Format8bppIndexed)
             {
                 b.Palette = m_greyPalette;
@@ -466,7 +467,7 @@ namespace ScanDemo
         /// </summary>
         private bool ScanPartDataHandler(ref CyberImg img)
         {
-            Bitmap b = new Bitmap(img.wWid, img.wHei, img.wWidBy, m_pixelFormat, img.pIm);
+            Bitmap b = CyberSc.CyberImgToBitmap(ref img);
             
             if (m_pixelFormat == PixelFormat.Format8bppIndexed)
             {

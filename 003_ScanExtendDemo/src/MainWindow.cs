@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Forms;
 using CyberScExtend;
+using ScanDemo;
 
 namespace ScanExtendDemo
 {
@@ -609,9 +610,7 @@ namespace ScanExtendDemo
             // owned copy with new Bitmap(image), so the copy is taken before this callback
             // returns. GDI+ requires wWidBy, the stride, to be a multiple of four, or the
             // constructor throws.
-            var image = new Bitmap(
-                (int)img.wWid, (int)img.wHei, (int)img.wWidBy,
-                m_pixelFormat, img.pIm);
+            var image = CyberSc.CyberImgToBitmap(ref img);
             // A new 8bpp indexed bitmap does not start with a grey ramp, so the 0..255 grey
             // palette is assigned. 1bpp keeps its default two-entry palette.
             if (m_pixelFormat == PixelFormat.Format8bppIndexed)
@@ -640,9 +639,7 @@ namespace ScanExtendDemo
 
         bool ScanPartDataHandler(ref CyberImg img)
         {
-            var image = new Bitmap(
-                (int)img.wWid, (int)img.wHei, (int)img.wWidBy,
-                m_pixelFormat, img.pIm);
+            var image = CyberSc.CyberImgToBitmap(ref img);
             if (m_pixelFormat == PixelFormat.Format8bppIndexed)
             {
                 image.Palette = m_greyPalette;
