@@ -488,6 +488,7 @@ namespace ScanExtendDemo
             this.Name = "MainWindow";
             this.Text = "ScanPrint Extend Scanner Demo";
             this.Load += new System.EventHandler(this.MainWindow_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainWindow_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.scannedImageBox)).EndInit();
             this.panel1.ResumeLayout(false);
             this.groupBoxColorDepth.ResumeLayout(false);
