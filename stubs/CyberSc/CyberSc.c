@@ -60,7 +60,7 @@ static ScanPartDataCallback g_partDone;
 static int *g_steps;
 static int g_numSteps;
 static int g_mode = MODE_COLOUR, g_threshold = 128, g_light, g_gamma, g_device = 1;
-static int g_started, g_force, g_running, g_generation;
+static int g_started, g_force, g_running, g_generation; /* g_force: look for a sheet now */
 static char g_paper[4096];
 static char g_configPath[4096];
 
@@ -310,7 +310,7 @@ static void *device_thread(void *arg)
             pthread_mutex_unlock(&g_lock);
             return NULL;
         }
-        scan = g_started || g_force;
+        scan = g_started;
         g_force = 0;
         error = g_error;
         snprintf(folder, sizeof folder, "%s", g_paper);

@@ -2,9 +2,9 @@ using System.Drawing;
 using System.Windows.Forms;
 using CyberScExtend;
 using Xunit;
-using static CyberSc.Tests.Sheets;
+using static ScannerTests.Sheets;
 
-namespace CyberSc.Tests
+namespace ScannerTests
 {
     /// <summary>
     /// 002_ScanDemo's window, driven as a user does, the scanner stand-in feeding it sheets.

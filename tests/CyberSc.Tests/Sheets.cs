@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using CyberScExtend;
@@ -12,7 +13,7 @@ using Xunit;
 // The scanner stand-in and CyberSc keep process-wide state, so no two tests run at once.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace CyberSc.Tests
+namespace ScannerTests
 {
     /// <summary>
     /// A paper folder for the scanner stand-in (CYBERSC_PAPER) and the sheets put in it.
@@ -34,20 +35,25 @@ namespace CyberSc.Tests
         public void Add(Bitmap page, string name, bool grey = false)
         {
             string temp = Path.Combine(Folder, "." + name);
+            var bits = page.LockBits(new Rectangle(0, 0, page.Width, page.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+            var row = new byte[page.Width * 3];
             using (var file = File.Create(temp))
             {
                 var header = System.Text.Encoding.ASCII.GetBytes($"{(grey ? "P5" : "P6")}\n{page.Width} {page.Height}\n255\n");
                 file.Write(header, 0, header.Length);
                 for (int y = 0; y < page.Height; y++)
+                {
+                    Marshal.Copy(bits.Scan0 + y * bits.Stride, row, 0, row.Length);
                     for (int x = 0; x < page.Width; x++)
                     {
-                        Color c = page.GetPixel(x, y);
                         if (grey)
-                            file.WriteByte(c.R);
+                            file.WriteByte(row[3 * x + 2]);
                         else
-                            file.Write(new[] { c.R, c.G, c.B }, 0, 3);
+                            file.Write(new[] { row[3 * x + 2], row[3 * x + 1], row[3 * x] }, 0, 3);
                     }
+                }
             }
+            page.UnlockBits(bits);
             File.Move(temp, Path.Combine(Folder, name));
         }
 
@@ -59,9 +65,9 @@ namespace CyberSc.Tests
 
         public void Dispose()
         {
-            CyberScExtend.CyberSc.SPOff();
+            CyberSc.SPOff();
             Sheets.Pump(() => false, 0.3);
-            CyberScExtend.CyberSc.SResetCallbacks();
+            CyberSc.SResetCallbacks();
             if (Directory.Exists(Folder))
                 Directory.Delete(Folder, true);
         }
@@ -69,6 +75,13 @@ namespace CyberSc.Tests
 
     static class Sheets
     {
+        static Sheets()
+        {
+            // Windows Forms sets up GTK 2 as it starts; OpenCvSharp's native library brings in
+            // GTK 3, and GTK 2 refuses to start beside it, so Windows Forms starts first.
+            Application.DoEvents();
+        }
+
         /// <summary>
         /// A white page with what draw puts on it.
         /// </summary>
@@ -81,6 +94,16 @@ namespace CyberSc.Tests
                 draw(g);
             }
             return page;
+        }
+
+        public static Bitmap Barcode(string text, int width = 400, int height = 80)
+        {
+            var writer = new ZXing.BarcodeWriter
+            {
+                Format = ZXing.BarcodeFormat.CODE_128,
+                Options = new ZXing.Common.EncodingOptions { Width = width, Height = height, Margin = 10 }
+            };
+            return writer.Write(text);
         }
 
         /// <summary>
@@ -109,7 +132,7 @@ namespace CyberSc.Tests
 
         public static void Close(Form window)
         {
-            CyberScExtend.CyberSc.SPOff();
+            CyberSc.SPOff();
             Pump(() => false, 0.3);
             window.Close();
             window.Dispose();
@@ -150,9 +173,34 @@ namespace CyberSc.Tests
             return label.Text;
         }
 
-        public static int Device(ConfigSettings code)
+        public static int Device(ConfigSettings code, uint value = 0)
         {
-            return CyberScExtend.CyberSc.SCalibrate((int)code, UIntPtr.Zero);
+            return CyberSc.SCalibrate((int)code, (UIntPtr)value);
+        }
+
+        /// <summary>
+        /// The page scanned in the given colour mode and device code and pre-processed by CyberSc
+        /// with the settings of the moment: the bitmap and barcode handed to the caller.
+        /// </summary>
+        public static (Bitmap, string) Processed(Bitmap page, uint colourMode = 96, uint device = 1)
+        {
+            Bitmap result = null;
+            string barcode = null;
+            var done = new ManualResetEventSlim();
+            CyberSc.ProcessedScanCallback processed = (Bitmap bitmap, ref CyberImg data, string text) => { result = bitmap; barcode = text; done.Set(); };
+            CyberSc.ErrorReportCallback error = (code, text) => { };
+            using (var paper = new Paper())
+            {
+                Assert.NotEqual(0, CyberSc.SInitWithPreProcessing(processed, error));
+                Device(ConfigSettings.CV_CAL_SET_RESO, colourMode);
+                Device(ConfigSettings.CV_CAL_SET_DEV, device);
+                Device(ConfigSettings.CV_CAL_STARTSCAN);
+                paper.Add(page, colourMode == 96 ? "page.ppm" : "page.pgm", colourMode != 96);
+                Assert.True(done.Wait(30000), "no processed scan arrived");
+            }
+            GC.KeepAlive(processed);
+            GC.KeepAlive(error);
+            return (result, barcode);
         }
     }
 }
