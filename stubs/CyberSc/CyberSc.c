@@ -451,6 +451,7 @@ void ScPOff(void)
     g_error = NULL;
     g_partDone = NULL;
     g_numSteps = 0;
+    g_paper[0] = 0;
     pthread_cond_broadcast(&g_wake);
     pthread_mutex_unlock(&g_lock);
 }

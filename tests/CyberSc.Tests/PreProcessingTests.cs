@@ -112,6 +112,7 @@ namespace ScannerTests
         public void TheScanFormatComesBackUnless1bppIsNotPreserved()
         {
             var page = Page(200, 200, g => g.FillRectangle(Brushes.Gray, 50, 50, 100, 100));
+            Device(ConfigSettings.CV_CAL_SET_BW, 150);
             Only();
             var (colour, _) = Processed(page, 96);
             Assert.Equal(PixelFormat.Format24bppRgb, colour.PixelFormat);

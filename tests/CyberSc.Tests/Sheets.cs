@@ -122,20 +122,29 @@ namespace ScannerTests
             return done();
         }
 
-        public static T Open<T>() where T : Form, new()
+        /// <summary>
+        /// Opens a window of the given type over a new paper folder, runs test, then switches
+        /// the scanner off and closes the window.
+        /// </summary>
+        public static void Run(Type windowType, Action<Paper, Form> test)
         {
-            var window = new T();
-            window.Show();
-            Pump(() => window.IsHandleCreated && window.Visible, 10);
-            return window;
-        }
-
-        public static void Close(Form window)
-        {
-            CyberSc.SPOff();
-            Pump(() => false, 0.3);
-            window.Close();
-            window.Dispose();
+            using (var paper = new Paper())
+            {
+                var window = (Form)Activator.CreateInstance(windowType);
+                try
+                {
+                    window.Show();
+                    Assert.True(Pump(() => window.IsHandleCreated && window.Visible, 10));
+                    test(paper, window);
+                }
+                finally
+                {
+                    CyberSc.SPOff();
+                    Pump(() => false, 0.3);
+                    window.Close();
+                    window.Dispose();
+                }
+            }
         }
 
         public static T Find<T>(Form window, string name) where T : Control
@@ -151,6 +160,11 @@ namespace ScannerTests
         public static object Field(object owner, string name)
         {
             return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        public static void SetField(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);
         }
 
         /// <summary>
