@@ -441,8 +441,8 @@ namespace ScanDemo
 
         void ScanDataHandler(ref CyberImg img)
         {
-            // This constructor wraps the memory at img.pIm instead of copying it. The bitmap is
-            // therefore only valid while the callback's buffer is.
+            // The scan is copied out of the callback's buffer: a 24bpp bitmap built on that
+            // buffer in place reads it wrongly under Mono's GDI+.
             Bitmap b = CyberSc.CyberImgToBitmap(ref img);
             if (m_pixelFormat == PixelFormat.Format8bppIndexed)
             {

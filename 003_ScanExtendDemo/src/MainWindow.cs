@@ -605,11 +605,8 @@ namespace ScanExtendDemo
         void ScanDataHandler(ref CyberImg img)
         {
 
-            // This constructor wraps the scanner's buffer without copying it, so the buffer must
-            // stay valid while the bitmap is used. Invoke blocks until the UI thread has made an
-            // owned copy with new Bitmap(image), so the copy is taken before this callback
-            // returns. GDI+ requires wWidBy, the stride, to be a multiple of four, or the
-            // constructor throws.
+            // The scan is copied out of the scanner's buffer: a 24bpp bitmap built on that
+            // buffer in place reads it wrongly under Mono's GDI+.
             var image = CyberSc.CyberImgToBitmap(ref img);
             // A new 8bpp indexed bitmap does not start with a grey ramp, so the 0..255 grey
             // palette is assigned. 1bpp keeps its default two-entry palette.
