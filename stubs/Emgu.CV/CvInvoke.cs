@@ -22,6 +22,9 @@ namespace Emgu.CV
             return Cv.Cv2.CountNonZero(arr.CvMat);
         }
 
+        /// <summary>
+        /// Fills contours; hierarchy is left as it is, since no caller reads it.
+        /// </summary>
         public static void FindContours(CvArray image, VectorOfVectorOfPoint contours, CvArray hierarchy, RetrType mode, ChainApproxMethod method)
         {
             Cv.Cv2.FindContours(image.CvMat, out Cv.Point[][] found, out Cv.HierarchyIndex[] _, (Cv.RetrievalModes)mode, (Cv.ContourApproximationModes)method);
