@@ -16,11 +16,6 @@ namespace ScannerTests
     {
         static readonly Type Window = typeof(ScanExtendDemo.MainWindow);
 
-        static List<Bitmap> Kept(Form window)
-        {
-            return (List<Bitmap>)Field(window, "m_images");
-        }
-
         static Bitmap NextKept(Form window, Paper paper, string name)
         {
             int before = Kept(window).Count;

@@ -162,6 +162,14 @@ namespace ScannerTests
             return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
+        /// <summary>
+        /// The scans a window keeps for Show Next and Show Last.
+        /// </summary>
+        public static System.Collections.Generic.List<Bitmap> Kept(Form window)
+        {
+            return (System.Collections.Generic.List<Bitmap>)Field(window, "m_images");
+        }
+
         public static void SetField(object owner, string name, object value)
         {
             owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);

@@ -35,11 +35,6 @@ namespace ScannerTests
                 Click(window, "StartScnBtn");
         }
 
-        static List<Bitmap> Kept(Form window)
-        {
-            return (List<Bitmap>)Field(window, "m_images");
-        }
-
         static Color Centre(Image image, float x, float y)
         {
             return ((Bitmap)image).GetPixel((int)(image.Width * x), (int)(image.Height * y));
