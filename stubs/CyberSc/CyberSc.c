@@ -3,6 +3,7 @@
  * or PPM (P6) files in the folder named by CYBERSC_PAPER, taken in name order; files whose names
  * begin with a dot are not sheets yet. A scanned sheet moves into scanned/, an unreadable or
  * rejected one into rejected/. Every call is logged to stderr as one line.
+ * Callbacks come from short-lived threads: at exit Mono waits for native threads that entered managed code.
  * Built with: gcc -shared -fPIC -pthread -o libCyberSc.so CyberSc.c
  */
 #include <dirent.h>
@@ -286,6 +287,32 @@ static void scan_sheet(const char *folder, const char *name)
     free(steps);
 }
 
+/* One short-lived thread's callbacks: a sheet's scan when name is set, else the not-connected report. */
+typedef struct
+{
+    const char *folder, *name;
+    ErrorReportCallback error;
+} Callbacks;
+
+static void *callback_thread(void *arg)
+{
+    Callbacks *callbacks = arg;
+    if (callbacks->name)
+        scan_sheet(callbacks->folder, callbacks->name);
+    else
+        report(callbacks->error, CV_SCANNER_NOT_CONNECTED, NULL);
+    return NULL;
+}
+
+/* Makes the callbacks on a thread that ends when they are done, and waits for it. */
+static void run_callbacks(const char *folder, const char *name, ErrorReportCallback error)
+{
+    Callbacks callbacks = { folder, name, error };
+    pthread_t thread;
+    if (pthread_create(&thread, NULL, callback_thread, &callbacks) == 0)
+        pthread_join(thread, NULL);
+}
+
 static void *device_thread(void *arg)
 {
     int generation = (int)(intptr_t)arg, reported = 0;
@@ -319,13 +346,13 @@ static void *device_thread(void *arg)
         if (!is_dir(folder))
         {
             if (!reported)
-                report(error, CV_SCANNER_NOT_CONNECTED, NULL);
+                run_callbacks(folder, NULL, error);
             reported = 1;
             continue;
         }
         reported = 0;
         if (scan && waiting_sheet(folder, name, sizeof name))
-            scan_sheet(folder, name);
+            run_callbacks(folder, name, error);
     }
 }
 
