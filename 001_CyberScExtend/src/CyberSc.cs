@@ -116,6 +116,12 @@ namespace CyberScExtend
         private static ProcessedScanCallback? m_externalProcessedCallback = null;
         private static ScanDataCallback? m_internalScanCallback = null;
         private static ScanDataCallback? m_directScanCallback = null;
+
+        // The delegates last handed to the driver. They stay here, whatever the callers and
+        // SResetCallbacks drop, so the driver never calls a collected delegate.
+        private static ScanDataCallback? m_driverScanCallback = null;
+        private static ErrorReportCallback? m_driverErrorCallback = null;
+        private static ScanPartDataCallback? m_driverPartScanCallback = null;
         
         // Initialization state
         private static bool m_isInitialized = false;
@@ -169,6 +175,7 @@ namespace CyberScExtend
 
         public static void SSetupPartScan(int[] steps, int numSteps, ScanPartDataCallback fpPartScan)
         {
+            m_driverPartScanCallback = fpPartScan;
             ScSetupPartScan(steps, numSteps, fpPartScan);
         }
 
@@ -200,6 +207,8 @@ namespace CyberScExtend
             m_isPreProcessingMode = false;
 
             // Initialize DLL with direct callback
+            m_driverScanCallback = fpFinScanning;
+            m_driverErrorCallback = fpError;
             var result = ScInit(fpFinScanning, fpError);
             
             // Update state on any non-zero result
@@ -247,6 +256,7 @@ namespace CyberScExtend
                         
                         // Process the image
                         var processedBitmap = PreProcessScans(bitmap);
+                        bitmap.Dispose();
                         
                         // Invoke user callback with processed bitmap and detected barcode
                         m_externalProcessedCallback(processedBitmap, ref data, m_currentBarcode);
@@ -261,6 +271,8 @@ namespace CyberScExtend
             // Set mode and initialize with internal wrapper
             m_isPreProcessingMode = true;
             // The mode flag is set before ScInit, so it stays true even when initialization fails.
+            m_driverScanCallback = m_internalScanCallback;
+            m_driverErrorCallback = fpError;
             var result = ScInit(m_internalScanCallback, fpError);
             
             // Update state on any non-zero result
@@ -350,6 +362,7 @@ namespace CyberScExtend
             
             // Convert to EmguCV Image
             Image<Bgr, byte> scanImage = bitmap.ToImage<Bgr, byte>();
+            var fullScanImage = scanImage;
             
             // Get original format for final conversion back
             bool isOriginal1bpp = bitmap.PixelFormat == PixelFormat.Format1bppIndexed;
@@ -404,6 +417,7 @@ namespace CyberScExtend
                 var timer2 = DateTime.Now;
                 ImageProcess.DebugWriteLine($"==> Deskew took {(timer2 - timer).TotalMilliseconds} ms, Skew Angle: {skewAngle}");
             }
+            var uncroppedImage = processedImage;
             var timer3 = DateTime.Now;
 
             // 4. Auto Crop Scans (if enabled)  - Uses image gradients to detect transition borders on all 4 sides
@@ -483,6 +497,13 @@ namespace CyberScExtend
                 // Keep as color
                 bitmap = processedImage.ToBitmap();
             }
+
+            // The images made on the way, crops before the images they view, are released once
+            // the bitmap is made; one standing under two names is disposed twice, which is allowed.
+            processedImage.Dispose();
+            uncroppedImage.Dispose();
+            scanImage.Dispose();
+            fullScanImage.Dispose();
             
             return bitmap;
         }

@@ -257,12 +257,14 @@ namespace CyberScExtend
 
                 grayImage.Dispose();
                 binaryImage.Dispose();
+                mask.Dispose();
                 return (cropRect, refPoints);
             }
 
             // Fallback to full image if no content found
             grayImage.Dispose();
             binaryImage.Dispose();
+            mask.Dispose();
             return (new Rectangle(0, 0, width, height), refPoints);
 
             // Stops counting as soon as the required paper count is reached, so mostly white
@@ -314,7 +316,9 @@ namespace CyberScExtend
             bool blackStructure = whitePixelsCount < (2 * blackPixelsCount / 3);
             if (!blackStructure)
             {
+                var uninvertedImage = cmprStrctImage;
                 cmprStrctImage = cmprStrctImage.Not();
+                uninvertedImage.Dispose();
             }
 
             double brightness = 128.0;
@@ -347,8 +351,8 @@ namespace CyberScExtend
             double maxSize,  //0.035
             double reference_tolerance )  //0.05
         {
-            var contours = new VectorOfVectorOfPoint();
-            var hierarchy = new Mat();
+            using var contours = new VectorOfVectorOfPoint();
+            using var hierarchy = new Mat();
 
             // Ccomp also returns hole contours, so a square can be found both as an outline and as
             // a hole, depending on the polarity chosen by the caller.
@@ -374,7 +378,7 @@ namespace CyberScExtend
 
             for (int i = 0; i < contours.Size; i++)
             {
-                VectorOfPoint contour = contours[i];
+                using VectorOfPoint contour = contours[i];
 
                 // Check contour area
                 double area = CvInvoke.ContourArea(contour);
@@ -387,7 +391,7 @@ namespace CyberScExtend
                 }
 
                 // Approximate polygon with stricter epsilon
-                VectorOfPoint approx = new VectorOfPoint();
+                using VectorOfPoint approx = new VectorOfPoint();
                 // Epsilon of 5% of the perimeter lets slightly rounded or noisy corners still
                 // reduce to 4 vertices.
                 double epsilon = CvInvoke.ArcLength(contour, true) * 0.05;
@@ -434,7 +438,7 @@ namespace CyberScExtend
 
                     // Check brightness in original grayscale image
                     // Reference squares should be dark (black fill)
-                    Image<Gray, byte> roiGray = originalGray.GetSubRect(rect);
+                    using Image<Gray, byte> roiGray = originalGray.GetSubRect(rect);
                     double roiBrightness = roiGray.GetAverage().Intensity;
 
                     // Average below 128 means a dark fill in the original gray image, independent
@@ -444,7 +448,7 @@ namespace CyberScExtend
                         // Check that it's consistent (uniform brightness) throughout the ROI
                         Gray avgIntensity = new Gray();
                         MCvScalar stdDev = new MCvScalar();
-                        Image<Gray, byte> roi = originalGray.GetSubRect(rect);
+                        using Image<Gray, byte> roi = originalGray.GetSubRect(rect);
                         roi.AvgSdv(out avgIntensity, out stdDev);
 
                         // Low std dev means uniform brightness - reference square should be uniform
@@ -669,6 +673,7 @@ namespace CyberScExtend
             // Opening with a border value of 255 erodes then dilates, removing light areas smaller
             // than the kernel. The image is changed in place and the same instance is returned.
             cvImage._MorphologyEx(MorphOp.Open, structuringElemnet, new Point(-1, -1), 1, BorderType.Reflect, new MCvScalar(255));
+            structuringElemnet.Dispose();
 
             return cvImage;
         }
@@ -709,6 +714,8 @@ namespace CyberScExtend
                 rho, theta,
                 threshold, minLineWidth, gap
                 )[0];
+            grayImage.Dispose();
+            cannyEdges.Dispose();
 
             // Collect weighted angles (weighted by line length)
             var weightedAngles = new List<WeightedAngle>();
@@ -1182,7 +1189,9 @@ namespace CyberScExtend
             // initialize variables and values
             System.Drawing.Bitmap imageBitmap = imageCV.ToBitmap();
             System.Drawing.Rectangle croppedSection = GetCroppedSectionForBarcode(imageBitmap);
-            System.Drawing.Bitmap filteredBitmap = FilterForBarcode(imageCV, croppedSection).ToBitmap();
+            System.Drawing.Bitmap filteredBitmap;
+            using (var filtered = FilterForBarcode(imageCV, croppedSection))
+                filteredBitmap = filtered.ToBitmap();
             String barCodeValue = "";
 
             // try find barcode at the bottom
@@ -1197,7 +1206,8 @@ namespace CyberScExtend
             {
                 // try to find barcode at the top
                 croppedSection = GetCroppedSectionForBarcode(imageBitmap, true);
-                filteredBitmap = FilterForBarcode(imageCV, croppedSection).ToBitmap();
+                using (var filtered = FilterForBarcode(imageCV, croppedSection))
+                    filteredBitmap = filtered.ToBitmap();
                 DebugWriteLine(" ==> 2nd Attempt at trying to find Barcode - image Flipped vertically", true);
                 DebugWriteLine("Looking for Barcode at X =" + croppedSection.X.ToString() + " ,Y=" + croppedSection.Y.ToString() + " ,Wid = " + croppedSection.Width.ToString() + " ,Ht=" + croppedSection.Height.ToString(), true);
                 barCodeValue = FindBarcode(filteredBitmap);
@@ -1212,11 +1222,14 @@ namespace CyberScExtend
                     Image<Bgr, byte> rotatedImageCV = new Image<Bgr, byte>(imageCV.Height, imageCV.Width);
                     // Rotating a clone leaves the caller's image unrotated. The top band of the
                     // rotated copy is what the fourth attempt searches.
-                    CvInvoke.Rotate(imageCV.Clone(), rotatedImageCV, RotateFlags.Rotate90Clockwise); //rotate 90 deg clockwise
+                    using (var clone = imageCV.Clone())
+                        CvInvoke.Rotate(clone, rotatedImageCV, RotateFlags.Rotate90Clockwise); //rotate 90 deg clockwise
+                    imageBitmap.Dispose();
                      imageBitmap = rotatedImageCV.ToBitmap();
                     DebugWriteLine(" ====> Rotated Width = " + rotatedImageCV.Width.ToString() + " , Height = " + rotatedImageCV.Height.ToString(),true);
                     croppedSection = GetCroppedSectionForBarcode(imageBitmap);
-                    filteredBitmap = FilterForBarcode(rotatedImageCV, croppedSection).ToBitmap();
+                    using (var filtered = FilterForBarcode(rotatedImageCV, croppedSection))
+                        filteredBitmap = filtered.ToBitmap();
                     DebugWriteLine(" ==> 3rd Attempt at trying to find Barcode - image Rotated 90 deg clockwise", true);
                     DebugWriteLine("Looking for Barcode at X =" + croppedSection.X.ToString() + " ,Y=" + croppedSection.Y.ToString() + " ,Wid = " + croppedSection.Width.ToString() + " ,Ht=" + croppedSection.Height.ToString(), true);
                     barCodeValue = FindBarcode(filteredBitmap);
@@ -1225,13 +1238,16 @@ namespace CyberScExtend
                     if (barCodeValue.Length == 0)
                     {
                         croppedSection = GetCroppedSectionForBarcode(imageBitmap, true);
-                        filteredBitmap = FilterForBarcode(rotatedImageCV, croppedSection).ToBitmap();
+                        using (var filtered = FilterForBarcode(rotatedImageCV, croppedSection))
+                            filteredBitmap = filtered.ToBitmap();
                         DebugWriteLine(" ==> 4th Attempt at trying to find Barcode - image Rotated 90 deg anticlockwise ", true);
                         DebugWriteLine("Looking for Barcode at X =" + croppedSection.X.ToString() + " ,Y=" + croppedSection.Y.ToString() + " ,Wid = " + croppedSection.Width.ToString() + " ,Ht=" + croppedSection.Height.ToString(), true);
                         barCodeValue = FindBarcode(filteredBitmap);
                     }
+                    rotatedImageCV.Dispose();
                 }
             }
+            imageBitmap.Dispose();
             DebugWriteLine("", false); 
             return barCodeValue;
         }
@@ -1340,16 +1356,21 @@ namespace CyberScExtend
             }
 
             // Extract region of interest
-            Image<Gray, byte> regionGray = imageCV.GetSubRect(croppedSection).Convert<Gray, byte>();
+            Image<Bgr, byte> region = imageCV.GetSubRect(croppedSection);
+            Image<Gray, byte> regionGray = region.Convert<Gray, byte>();
+            region.Dispose();
 
             // Apply noise reduction
+            Image<Gray, byte> unblurredGray = regionGray;
             regionGray = regionGray.SmoothGaussian(3);  // Gaussian blur for noise reduction
+            unblurredGray.Dispose();
 
             // Apply Otsu's binary thresholding
             Image<Gray, byte> thresholded = new Image<Gray, byte>(regionGray.Size);
             // With the Otsu flag the 128 passed in is ignored and the threshold is computed from
             // the blurred region.
             CvInvoke.Threshold(regionGray, thresholded, 128, 255, ThresholdType.Otsu);
+            regionGray.Dispose();
 
             return thresholded;
         }

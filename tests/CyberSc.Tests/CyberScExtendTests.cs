@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using CyberScExtend;
@@ -212,6 +213,41 @@ namespace ScannerTests
             GC.KeepAlive(error);
             GC.KeepAlive(scanned);
             GC.KeepAlive(part);
+        }
+
+        /// <summary>
+        /// Hands the driver new callbacks that nothing but CyberSc keeps: each lambda captures calls.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void InitWithTemporaryCallbacks(System.Collections.Concurrent.ConcurrentQueue<string> calls)
+        {
+            Assert.NotEqual(0, CyberSc.SInit((ref CyberImg data) => calls.Enqueue("scan"), (code, text) => calls.Enqueue("error " + code)));
+            CyberSc.SSetupPartScan(new[] { 10 }, 1, (ref CyberImg data) => { calls.Enqueue("part"); return true; });
+        }
+
+        [Fact]
+        public void CallbacksHandedToTheDriverOutliveTheCallerAndAReset()
+        {
+            var calls = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            using (var paper = new Paper())
+            {
+                InitWithTemporaryCallbacks(calls);
+                CyberSc.SResetCallbacks();
+                for (int i = 0; i < 3; i++)
+                {
+                    GC.Collect();
+                    GC.WaitForPendingFinalizers();
+                }
+                paper.Add(Page(20, 20, g => { }), "reject.ppm");
+                CyberSc.SRejectPaper();
+                Device(ConfigSettings.CV_CAL_STARTSCAN);
+                paper.Add(Page(20, 20, g => { }), "part.ppm");
+                Assert.True(Pump(() => calls.Count == 2, 10));
+                CyberSc.SSetupPartScan(new int[0], 0, null);
+                paper.Add(Page(20, 20, g => { }), "whole.ppm");
+                Assert.True(Pump(() => calls.Count == 3, 10));
+                Assert.Equal(new[] { "error 13", "part", "scan" }, calls.ToArray());
+            }
         }
     }
 }
