@@ -256,6 +256,7 @@ namespace ScanDemo
             }
             else
             {
+                m_images[0].Dispose();
                 m_images.RemoveAt(0);
                 m_images.Add(image);
                 m_currentImageIndex = m_images.Count - 1;
@@ -265,6 +266,7 @@ namespace ScanDemo
             // image in a box 758 high is drawn 585 wide (585.7 truncated).
             float ratio = image.Width / (float)image.Height;
             Bitmap resizedBitmap = new Bitmap(image,(int)(scannedImageBox.Size.Height * ratio), scannedImageBox.Size.Height);
+            scannedImageBox.Image?.Dispose();
             scannedImageBox.Image = resizedBitmap;
 
             // The newest image is current here, so Next is always disabled after a receive.
@@ -280,6 +282,7 @@ namespace ScanDemo
                 Bitmap image = m_images.ElementAt(m_currentImageIndex);
                 float ratio = image.Width / (float)image.Height; 
                 Bitmap resizedBitmap = new Bitmap(image, (int) (scannedImageBox.Size.Height * ratio), scannedImageBox.Size.Height);
+                scannedImageBox.Image?.Dispose();
                 scannedImageBox.Image = resizedBitmap;
 
                 nextImageBtn.Enabled = m_currentImageIndex < (m_images.Count - 1);
@@ -294,7 +297,9 @@ namespace ScanDemo
             {
                 m_currentImageIndex--;
                 Bitmap image = m_images.ElementAt(m_currentImageIndex);
-                Bitmap resizedBitmap = new Bitmap(image, scannedImageBox.Size.Width, scannedImageBox.Size.Height);
+                float ratio = image.Width / (float)image.Height;
+                Bitmap resizedBitmap = new Bitmap(image, (int)(scannedImageBox.Size.Height * ratio), scannedImageBox.Size.Height);
+                scannedImageBox.Image?.Dispose();
                 scannedImageBox.Image = resizedBitmap;
 
                 nextImageBtn.Enabled = m_currentImageIndex < (m_images.Count - 1);
@@ -460,6 +465,7 @@ namespace ScanDemo
             {
                 ReceiveImage(new Bitmap(b));
             }));
+            b.Dispose();
         }
 
         /// <summary>
@@ -481,6 +487,7 @@ namespace ScanDemo
             {
                 ReceiveImage(new Bitmap(b));
             }));
+            b.Dispose();
 
             return true;
             

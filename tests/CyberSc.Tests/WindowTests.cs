@@ -164,8 +164,7 @@ namespace ScannerTests
                 Assert.True(Pump(() => Kept(window)[19].GetPixel(0, 0).R == 200));
                 Assert.Equal(20, Kept(window).Count);
                 Assert.Equal(10, Kept(window)[0].GetPixel(0, 0).R);
-                if (window is ScanExtendDemo.MainWindow)
-                    Assert.Throws<ArgumentException>(() => oldest.Width);
+                Assert.Throws<ArgumentException>(() => oldest.Width);
 
                 var next = Find<Button>(window, "nextImageBtn");
                 var last = Find<Button>(window, "PreviousImageBtn");
