@@ -620,6 +620,7 @@ namespace ScanExtendDemo
             {
                 ReceiveImage(new Bitmap(image));
             }));
+            image.Dispose();
         }
 
         void ProcessedScanHandler(Bitmap processedBitmap, ref CyberImg img, string barcode)
@@ -632,6 +633,7 @@ namespace ScanExtendDemo
             {
                 ReceiveImage(new Bitmap(processedBitmap));
             }));
+            processedBitmap.Dispose();
         }
 
         bool ScanPartDataHandler(ref CyberImg img)
@@ -647,6 +649,7 @@ namespace ScanExtendDemo
             {
                 ReceiveImage(new Bitmap(image));
             }));
+            image.Dispose();
             // Always returns true.
             return true;
         }
