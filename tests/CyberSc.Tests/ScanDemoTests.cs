@@ -4,7 +4,7 @@ using static ScannerTests.Sheets;
 namespace ScannerTests
 {
     /// <summary>
-    /// What only 002_ScanDemo's window does; the jobs both windows share are in WindowTests.
+    /// What only ScanDemo's window does; the jobs both windows share are in WindowTests.
     /// </summary>
     public class ScanDemoTests
     {

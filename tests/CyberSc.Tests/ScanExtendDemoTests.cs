@@ -8,7 +8,7 @@ using static ScannerTests.Sheets;
 namespace ScannerTests
 {
     /// <summary>
-    /// What only 003_ScanExtendDemo's window does: processing through CyberScExtend, its settings
+    /// What only ScanExtendDemo's window does: processing through CyberScExtend, its settings
     /// and closing; the jobs both windows share are in WindowTests.
     /// </summary>
     public class ScanExtendDemoTests

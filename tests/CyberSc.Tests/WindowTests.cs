@@ -12,7 +12,7 @@ using static ScannerTests.Sheets;
 namespace ScannerTests
 {
     /// <summary>
-    /// The jobs that 002_ScanDemo's and 003_ScanExtendDemo's windows both offer, each run on both,
+    /// The jobs that ScanDemo's and ScanExtendDemo's windows both offer, each run on both,
     /// as a user drives them, the scanner stand-in feeding them sheets.
     /// </summary>
     public class WindowTests
