@@ -56,44 +56,6 @@ namespace CyberScExtend
 
         #endregion
 
-        #region Driver codes (the ConfigSettings and cvErrors values under their driver names)
-
-        public enum syncodes
-        {
-            S_BALANCE_DIP = (int)ConfigSettings.CV_CAL_STOPSCAN,
-            S_CHECK_CALIBR = (int)ConfigSettings.CV_CAL_STARTSCAN,
-            S_OPEN_ENTRY = (int)ConfigSettings.CV_CAL_FORCESCAN,
-            S_GAMMA = (int)ConfigSettings.CV_CAL_SET_GAMMA,
-            S_LIGHT_SENS = (int)ConfigSettings.CV_CAL_SET_LIGHT,
-            S_THRESHOLD = (int)ConfigSettings.CV_CAL_SET_BW,
-            S_RESOLUT = (int)ConfigSettings.CV_CAL_SET_DEV,
-            S_BITS_PIXEL = (int)ConfigSettings.CV_CAL_SET_RESO,
-            S_STATUS = (int)ConfigSettings.CV_CAL_PAPER,
-            S_GAP_DOUBLE_TAKE_TEST = (int)ConfigSettings.CV_CAL_RECALIBRATE
-        }
-
-        public enum proccodes
-        {
-            NP_BITS_GROUPED = (int)Resolutions.EACRmFULL256,
-            NP_RES_200 = (int)DeviceCode.EDEV200A4_1728,
-            NP_BITS_1 = (int)Resolutions.EACRmFULL2,
-            NP_RES_300 = (int)DeviceCode.EDEV300A4_2592,
-            NP_BITS_COLOR = 96,
-            NP_BITS_INVERT = 128
-        }
-
-        public enum notetypes : uint
-        {
-            SNIB_NO_CONNECTION = (uint)cvErrors.CV_SCANNER_NOT_CONNECTED,
-            SNIB_CORRUPT_IMPORT = (uint)cvErrors.CV_SCANNER_ERROR_CALIB,
-            SNIB_CALLBACK = (uint)cvErrors.CV_BARCODE,
-            SNIB_SHOW_STRING = (uint)cvErrors.CV_DEBUG,
-            SNIB_BARCODE_CHECKSUM = (uint)cvErrors.CV_BARCODE_CHECKSUM_BAD,
-            SNIB_ABORT = (uint)cvErrors.CV_SCAN_ABORTED
-        }
-
-        #endregion
-
         #region Configuration and State
 
         // Image processing settings

@@ -216,9 +216,9 @@ namespace ScanExtendDemo
                 if (InitScanner() == false) return;
             try
             {
-                // The settings are sent between S_BALANCE_DIP and S_CHECK_CALIBR/S_OPEN_ENTRY.
+                // The settings are sent between CV_CAL_STOPSCAN and CV_CAL_STARTSCAN/CV_CAL_FORCESCAN.
                 // Keep new settings inside that bracket.
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_BALANCE_DIP, UIntPtr.Zero);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_STOPSCAN, UIntPtr.Zero);
                 // SetColorDepth must run before SetBWThreshold, because the threshold is only sent
                 // when m_pixelFormat is already Format1bppIndexed.
                 SetColorDepth();
@@ -226,8 +226,8 @@ namespace ScanExtendDemo
                 SetBWThreshold();
                 SetLight();
                 SetGamma();
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_CHECK_CALIBR, UIntPtr.Zero);
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_OPEN_ENTRY, UIntPtr.Zero);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_STARTSCAN, UIntPtr.Zero);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_FORCESCAN, UIntPtr.Zero);
                 m_statusMsg = "  ==>  Scanner Ready";
                 // Part scans can be started only after a successful setup.
                 partScanBtn.Enabled = true;     // Allow user to switch on part scans.
@@ -244,14 +244,14 @@ namespace ScanExtendDemo
         private void SetGamma()
         {
             m_gammaValue = Decimal.ToInt32(numericUpDownGamma.Value);
-            CyberSc.SCalibrate((int)CyberSc.syncodes.S_GAMMA, (UIntPtr)m_gammaValue);
+            CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_GAMMA, (UIntPtr)m_gammaValue);
             m_errorMsg = "";
         }
 
         private void SetLight()
         {
             m_lightValue = Decimal.ToInt32(numericUpDownLight.Value);
-            CyberSc.SCalibrate((int)CyberSc.syncodes.S_LIGHT_SENS, (UIntPtr)m_lightValue);
+            CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_LIGHT, (UIntPtr)m_lightValue);
             m_errorMsg = "";
         }
 
@@ -262,7 +262,7 @@ namespace ScanExtendDemo
             if (m_pixelFormat.Equals(PixelFormat.Format1bppIndexed))
             {
                 m_bwThresholdValue = Decimal.ToInt32(numericUpDownBWThreshold.Value);
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_THRESHOLD, (UIntPtr)m_bwThresholdValue);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_BW, (UIntPtr)m_bwThresholdValue);
                 m_errorMsg = "";
             }
             else
@@ -275,11 +275,11 @@ namespace ScanExtendDemo
             // If neither button is checked, no resolution is sent.
             if (radioButton200DPI.Checked == true)
             {
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_RESOLUT, (UIntPtr)(int)CyberSc.proccodes.NP_RES_200);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_DEV, (UIntPtr)(int)DeviceCode.EDEV200A4_1728);
             }
             else if (radioButton300DPI.Checked == true)
             {
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_RESOLUT, (UIntPtr)(int)CyberSc.proccodes.NP_RES_300);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_DEV, (UIntPtr)(int)DeviceCode.EDEV300A4_2592);
             }
         }
         /// <summary>
@@ -290,23 +290,23 @@ namespace ScanExtendDemo
         {
             if (radioButtonBW.Checked == true)
             {
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_BITS_PIXEL, (UIntPtr)(int)CyberSc.proccodes.NP_BITS_1);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_RESO, (UIntPtr)(int)Resolutions.EACRmFULL2);
                 m_pixelFormat = PixelFormat.Format1bppIndexed;
             }
             else if (radioButtonGrayScale.Checked == true)
             {
-                // Grey and colour both send NP_BITS_GROUPED first and then the mode code through
-                // S_BITS_PIXEL. Keep that order.
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_BITS_PIXEL, (UIntPtr)(int)CyberSc.proccodes.NP_BITS_GROUPED);
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_BITS_PIXEL, (UIntPtr)(int)CyberSc.proccodes.NP_BITS_INVERT);
+                // Grey and colour both send EACRmFULL256 first and then the mode code through
+                // CV_CAL_SET_RESO. Keep that order.
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_RESO, (UIntPtr)(int)Resolutions.EACRmFULL256);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_RESO, (UIntPtr)128);
                 // m_pixelFormat must match the buffer layout the scanner delivers, because the
                 // data callbacks build the bitmap with it.
                 m_pixelFormat = PixelFormat.Format8bppIndexed;
             }
             else if (radioButtonFullColour.Checked == true)
             {
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_BITS_PIXEL, (UIntPtr)(int)CyberSc.proccodes.NP_BITS_GROUPED);
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_BITS_PIXEL, (UIntPtr)(int)CyberSc.proccodes.NP_BITS_COLOR);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_RESO, (UIntPtr)(int)Resolutions.EACRmFULL256);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_SET_RESO, (UIntPtr)96);
                 m_pixelFormat = PixelFormat.Format24bppRgb;
             }
         }
@@ -440,15 +440,15 @@ namespace ScanExtendDemo
         private void paperStatusTm_Tick(object sender, EventArgs e)
         {
             int P_BUSY;
-            P_BUSY = (int)CyberSc.SCalibrate((int)CyberSc.syncodes.S_STATUS, UIntPtr.Zero);
-            // A non-zero S_STATUS result is shown as paper present.
+            P_BUSY = (int)CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_PAPER, UIntPtr.Zero);
+            // A non-zero CV_CAL_PAPER result is shown as paper present.
             if (P_BUSY != 0)
                 paperLbl.Text = "Paper Detected " + m_statusMsg + m_errorMsg;
             else
             {
                 paperLbl.Text = "No Paper " + m_statusMsg + m_errorMsg;
-                // While no paper is detected, S_OPEN_ENTRY is re-sent on every tick.
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_OPEN_ENTRY, UIntPtr.Zero);
+                // While no paper is detected, CV_CAL_FORCESCAN is re-sent on every tick.
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_FORCESCAN, UIntPtr.Zero);
             }
         }
 
@@ -512,7 +512,7 @@ namespace ScanExtendDemo
                 FillEdgesCheckBox.Enabled = false;
             }
             m_Scanner_Needs_Reset = true;
-            CyberSc.SCalibrate((int)CyberSc.syncodes.S_BALANCE_DIP, UIntPtr.Zero);
+            CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_STOPSCAN, UIntPtr.Zero);
             StartScnBtn_Click(sender, e);
         }
 
@@ -570,13 +570,13 @@ namespace ScanExtendDemo
             string calibMessage = "";
             try
             {
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_BALANCE_DIP, UIntPtr.Zero);
-                // Cancel skips the test, but S_CHECK_CALIBR is still sent after it.
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_STOPSCAN, UIntPtr.Zero);
+                // Cancel skips the test, but CV_CAL_STARTSCAN is still sent after it.
                 if (MessageBox.Show("Insert Blank A4 sheet of paper and then click OK",
                     "ReCalibration", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK)
                 {
                     // Only a positive result counts as a successful recalibration.
-                    if (CyberSc.SCalibrate((int)CyberSc.syncodes.S_GAP_DOUBLE_TAKE_TEST, UIntPtr.Zero) > 0)
+                    if (CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_RECALIBRATE, UIntPtr.Zero) > 0)
                     {
                         m_statusMsg = " ==> Scanner Calibrated OK";
                         m_errorMsg = "";
@@ -587,7 +587,7 @@ namespace ScanExtendDemo
                         m_errorMsg = " ==> Please try again";
                     }
                 }
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_CHECK_CALIBR, UIntPtr.Zero);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_STARTSCAN, UIntPtr.Zero);
             }
             catch (Exception ex)
             {
@@ -596,7 +596,7 @@ namespace ScanExtendDemo
                 calibMessage = m_statusMsg + " " + m_errorMsg;
                 MessageBox.Show(calibMessage, "ReCalibration Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Reset the scanner
-                CyberSc.SCalibrate((int)CyberSc.syncodes.S_CHECK_CALIBR, UIntPtr.Zero);
+                CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_STARTSCAN, UIntPtr.Zero);
             }
 
 
@@ -657,9 +657,9 @@ namespace ScanExtendDemo
         {
 
             // Codes not listed here fall to default, which forces a re-init.
-            switch ((CyberSc.notetypes)dwError)
+            switch ((cvErrors)dwError)
             {
-                case CyberSc.notetypes.SNIB_CALLBACK:
+                case cvErrors.CV_BARCODE:
                     {
                         // For these two cases dwType is passed to GetCallbackString to obtain the
                         // text.
@@ -669,7 +669,7 @@ namespace ScanExtendDemo
                     }
                     break;
 
-                case CyberSc.notetypes.SNIB_SHOW_STRING:
+                case cvErrors.CV_DEBUG:
                     {
                         // Only useful during debugging
                         string debug = CyberSc.GetCallbackString(dwType);
@@ -680,22 +680,22 @@ namespace ScanExtendDemo
                     }
                     break;
 
-                case CyberSc.notetypes.SNIB_NO_CONNECTION:
+                case cvErrors.CV_SCANNER_NOT_CONNECTED:
                     m_statusMsg = " ==> Error ";
                     m_errorMsg = "  ==>  Scanner Not Connected";
                     m_Scanner_Needs_Reset = true;
                     break;
-                case CyberSc.notetypes.SNIB_CORRUPT_IMPORT:
+                case cvErrors.CV_SCANNER_ERROR_CALIB:
                     m_statusMsg = " ==> Error ";
                     m_errorMsg = "  ==>  Scanner Calibration Error";
                     m_Scanner_Needs_Reset = true;
                     break;
                 // Abort and checksum errors leave the scanner configured, so no reset is flagged.
-                case CyberSc.notetypes.SNIB_ABORT:
+                case cvErrors.CV_SCAN_ABORTED:
                     m_statusMsg = " ==> Scan Aborted ";
                     m_errorMsg = "  ==>  User Abort";
                     break;
-                case CyberSc.notetypes.SNIB_BARCODE_CHECKSUM:
+                case cvErrors.CV_BARCODE_CHECKSUM_BAD:
                     m_statusMsg = " ==> Error ";
                     m_errorMsg = "  ==> Barcode Checksum Error";
                     break;
