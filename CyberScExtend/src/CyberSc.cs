@@ -477,15 +477,15 @@ namespace CyberScExtend
         {
             try
             {
-                // Step 9 of the calibration call returns the resolution code. Codes 1 and 3 map to
+                // CV_CAL_GET_DEV returns the device code. EDEV200A4_1728 and EDEV300A4_2592 map to
                 // 200 and 300 DPI; any other code, or an exception, gives 200.
-                int resolution = ScSCalibrate(9, UIntPtr.Zero); // Calibration step 9 = resolution
+                int resolution = ScSCalibrate((int)ConfigSettings.CV_CAL_GET_DEV, UIntPtr.Zero);
                 // Map DLL raw values to DPI: 1 = 200 DPI, 3 = 300 DPI
-                switch (resolution)
+                switch ((DeviceCode)resolution)
                 {
-                    case 1:
+                    case DeviceCode.EDEV200A4_1728:
                         return 200;
-                    case 3:
+                    case DeviceCode.EDEV300A4_2592:
                         return 300;
                     default:
                         return 200; // Default to 200 DPI if unknown value

@@ -207,12 +207,12 @@ namespace ScanDemo
             // sent.
             if (radioButton200DPI.Checked)
             {
-                CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_DEV, 1);
+                CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_DEV, (int)DeviceCode.EDEV200A4_1728);
             }
             else
                 if (radioButton300DPI.Checked)
             {
-                    CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_DEV, 3);
+                    CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_DEV, (int)DeviceCode.EDEV300A4_2592);
             }
         }
 
@@ -220,7 +220,7 @@ namespace ScanDemo
         {
             if (radioButtonBW.Checked)
             {
-                CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_RESO, 2);
+                CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_RESO, (int)Resolutions.EACRmFULL2);
                 // m_pixelFormat must match the layout of the buffers the device delivers, because
                 // both data handlers wrap them with this format and wWidBy as the stride.
                 m_pixelFormat = PixelFormat.Format1bppIndexed;
@@ -228,14 +228,14 @@ namespace ScanDemo
             else
                 if (radioButtonGrayScale.Checked)
             {
-                CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_RESO, 1);
+                CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_RESO, (int)Resolutions.EACRmHALF256);
                 CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_RESO, 128);
                 
                 m_pixelFormat = PixelFormat.Format8bppIndexed;
             }
             else if (radioButtonFullColour.Checked)
             {
-                CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_RESO, 0);
+                CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_RESO, (int)Resolutions.EACRmFULL256);
                 CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_SET_RESO, 96);
 
                 m_pixelFormat = PixelFormat.Format24bppRgb;
@@ -497,40 +497,40 @@ namespace ScanDemo
         // or bar code information
         void ErrorMessageHandler(int dwError, UIntPtr dwType)
         {
-            switch (dwError)
+            switch ((cvErrors)dwError)
             {
-                case 5: 
-                    // For codes 5 and 6, dwType carries a pointer to an ANSI string. It is cast
-                    // through ulong and long because IntPtr has no direct conversion from UIntPtr.
+                case cvErrors.CV_BARCODE:
+                    // For CV_BARCODE and CV_DEBUG, dwType carries a pointer to an ANSI string. It is
+                    // cast through ulong and long because IntPtr has no direct conversion from UIntPtr.
                     IntPtr pDataType = (IntPtr)(long)dwType.ToUInt64();
                     string readmessage = Marshal.PtrToStringAnsi(pDataType);
                     m_statusMsg = " ";
                     m_errorMsg = "  ==>  Barcode Read: " + readmessage;
                     break;
-                case 6:
+                case cvErrors.CV_DEBUG:
                     IntPtr pDataType1 = (IntPtr)(long)dwType.ToUInt64();
                     string debugmessage = Marshal.PtrToStringAnsi(pDataType1);
                     m_statusMsg = " ==> Error ";
                     m_errorMsg = "  ==>  Debug: " + debugmessage;
                     m_Scanner_Needs_Reset = true;
                     break;
-                case 0:
+                case cvErrors.CV_SCANNER_NOT_CONNECTED:
                     m_statusMsg = " ==> Error ";
                     m_errorMsg = "  ==>  Scanner Not Connected";
                     m_Scanner_Needs_Reset=true;
                     break;
-                case 1:
+                case cvErrors.CV_SCANNER_ERROR_CALIB:
                     m_statusMsg = " ==> Error ";
                     m_errorMsg = "  ==>  Scanner Calibration Error";
                     m_Scanner_Needs_Reset = true;
                     break;
-                // User abort and barcode codes 5 and 11 leave the reset flag unchanged. All other
+                // User abort, barcode and checksum codes leave the reset flag unchanged. All other
                 // codes force a re-init.
-                case 13:
+                case cvErrors.CV_SCAN_ABORTED:
                     m_statusMsg = " ==> Scan Aborted ";
                     m_errorMsg = "  ==>  User Abort";
                     break;
-                case 11:
+                case cvErrors.CV_BARCODE_CHECKSUM_BAD:
                     m_statusMsg = " ==> Error ";
                     m_errorMsg = "  ==> Barcode Checksum Error";
                     break;
