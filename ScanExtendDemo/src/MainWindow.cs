@@ -115,46 +115,46 @@ namespace ScanExtendDemo
         private bool InitScanner()
         {
             Console.WriteLine("==> [Scanner Demo]: Initialising Scanner");
-            int initSatatus = 0;
+            int initStatus = 0;
             if (ProcessImagecheckBox1.Checked)
             {
                 // Callbacks are cleared before the init call registers the pair that matches the
                 // processing mode.
                 CyberSc.SResetCallbacks();
-                bool usePaper = false;
-                bool autoCrop = true;
-                bool autoContrast = true;
-                bool autoRotate = true;
-                bool emulateIDealPaper = false;
+                bool removeWhiteSpecks = false;
+                bool searchForBarcodes = true;
+                bool autoCropScans = true;
+                bool autoDeSkew = true;
+                bool preserve1bppFormat = false;
                 if (ProcessDefaultsCheckBox.Checked)
                 {
                     // With defaults, null borders are passed and m_HorizontalBorder and
                     // m_VerticalBorder are ignored. Border and fill settings reach the scanner
                     // only here, which is why their handlers only set m_Scanner_Needs_Reset.
                     CyberSc.SetImageProcessingSettings(
-                        usePaper,
+                        removeWhiteSpecks,
                         m_fillEdges,
-                        autoCrop,
-                        true, // AutoCrop straighten
-                        true, // Auto Contrast,
-                        false,  // autoImageLevel
-                        20, // maxImages
-                        3,  // stitch
-                        1.00f, // stretch
+                        searchForBarcodes,
+                        true, // autoDeSkew
+                        true, // autoCropScans
+                        false,  // preserve1bppFormat
+                        20, // cropEdgeTolerance
+                        3,  // cropNoiseFilterSize
+                        1.00f, // defaultHorizMarginsPercent
                         null, // H_Border,
                         null,  // V_Border
-                        50  // barcode search timeout multiplier
+                        50  // maxFillBlackEdgeWidth
                         );
                 }
                 else
                 {
                     CyberSc.SetImageProcessingSettings(
-                        usePaper,
+                        removeWhiteSpecks,
                         m_fillEdges,
-                        autoCrop,
-                        autoRotate,
-                        autoContrast,
-                        emulateIDealPaper,
+                        searchForBarcodes,
+                        autoDeSkew,
+                        autoCropScans,
+                        preserve1bppFormat,
                         20,
                         3,
                         1.00f,
@@ -163,12 +163,12 @@ namespace ScanExtendDemo
                         50
                         );
                 }
-                initSatatus = CyberSc.SInitWithPreProcessing(m_processedImageCallback, m_errorReportCallback);
+                initStatus = CyberSc.SInitWithPreProcessing(m_processedImageCallback, m_errorReportCallback);
             }
             else
             {
                 CyberSc.SResetCallbacks();
-                initSatatus = CyberSc.SInit(m_fullRawImageCallback, m_errorReportCallback);
+                initStatus = CyberSc.SInit(m_fullRawImageCallback, m_errorReportCallback);
             }
             // --------------
             // Setup part scans
@@ -179,12 +179,12 @@ namespace ScanExtendDemo
 
             // The init result packs three version bytes. For example, 0x030201 gives hardware 1,
             // driver 2 and DLL 3. Zero is the failure value checked below.
-            byte firmVersion = (byte)(initSatatus & 0xFF);
-            byte drvVersion = (byte)((initSatatus >> 8) & 0xFF);
-            byte dllVersion = (byte)((initSatatus >> 16) & 0xFF);
+            byte firmVersion = (byte)(initStatus & 0xFF);
+            byte drvVersion = (byte)((initStatus >> 8) & 0xFF);
+            byte dllVersion = (byte)((initStatus >> 16) & 0xFF);
 
 
-            if (initSatatus == 0)
+            if (initStatus == 0)
             {
                 m_errorMsg = "  ==>  Unable to init scanner";
                 MessageBox.Show(m_errorMsg);
@@ -439,10 +439,10 @@ namespace ScanExtendDemo
 
         private void paperStatusTm_Tick(object sender, EventArgs e)
         {
-            int P_BUSY;
-            P_BUSY = (int)CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_PAPER, UIntPtr.Zero);
+            int paperPresent;
+            paperPresent = CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_PAPER, UIntPtr.Zero);
             // A non-zero CV_CAL_PAPER result is shown as paper present.
-            if (P_BUSY != 0)
+            if (paperPresent != 0)
                 paperLbl.Text = "Paper Detected " + m_statusMsg + m_errorMsg;
             else
             {
