@@ -64,7 +64,7 @@ namespace CyberScExtend
         private static bool m_autoDeSkew = true;
         private static bool m_autoCropScans = true;
         private static bool m_barcodeSearch = false;
-        private static bool m_preserve1bbFormat = false;
+        private static bool m_preserve1bppFormat = false;
         
         // Cropping settings
         private static int m_cropEdgeTolerance = 20;
@@ -279,7 +279,7 @@ namespace CyberScExtend
             m_barcodeSearch = searchForBarcodes;
             m_autoDeSkew = autoDeSkew;
             m_autoCropScans = autoCropScans;
-            m_preserve1bbFormat = preserve1bppFormat;
+            m_preserve1bppFormat = preserve1bppFormat;
             m_cropEdgeTolerance = cropEdgeTolerance;
             m_cropNoiseFilterSize = cropNoiseFilterSize;
             m_defaultHorizMarginsPercent = defaultHorizMarginsPercent;
@@ -431,7 +431,7 @@ namespace CyberScExtend
             }
 
             // Convert back to Bitmap, preserving original format if needed
-            if (isOriginalGrayscale || (!m_preserve1bbFormat && isOriginal1bpp))
+            if (isOriginalGrayscale || (!m_preserve1bppFormat && isOriginal1bpp))
             {
                 ImageProcess.DebugWriteLine($"==> Converting BGR back to Grayscale. 1 Bpp original = {isOriginal1bpp}, 8 Bpp original = {isOriginalGrayscale}");
                 // Convert back to grayscale and then to bitmap

@@ -138,10 +138,10 @@ namespace CyberScExtend
             var binaryImage = new Image<Gray, byte>(grayImage.Size);
 
             // Apply Otsu thresholding to find the optimal threshold
-            double ottuThreshold = CvInvoke.Threshold(grayImage, binaryImage, 0, 255, ThresholdType.Otsu);
+            double otsuThreshold = CvInvoke.Threshold(grayImage, binaryImage, 0, 255, ThresholdType.Otsu);
             var mask = binaryImage.Clone();
             DebugWriteLine(
-                $"[SimpleCrop] Using Otsu Binary content mask (otsuThreshold={ottuThreshold:F0}), paper=255",
+                $"[SimpleCrop] Using Otsu Binary content mask (otsuThreshold={otsuThreshold:F0}), paper=255",
                 false);
 
             // Block must contain at least 50% bright (paper) pixels to be classified as content
@@ -669,11 +669,11 @@ namespace CyberScExtend
 
         internal static Image<Bgr, byte> RemoveWhiteSpecks(Image<Bgr, byte> cvImage, Size blockSize)
         {
-            var structuringElemnet = CvInvoke.GetStructuringElement(MorphShapes.Rectangle, blockSize, new Point(-1, -1));
+            var structuringElement = CvInvoke.GetStructuringElement(MorphShapes.Rectangle, blockSize, new Point(-1, -1));
             // Opening with a border value of 255 erodes then dilates, removing light areas smaller
             // than the kernel. The image is changed in place and the same instance is returned.
-            cvImage._MorphologyEx(MorphOp.Open, structuringElemnet, new Point(-1, -1), 1, BorderType.Reflect, new MCvScalar(255));
-            structuringElemnet.Dispose();
+            cvImage._MorphologyEx(MorphOp.Open, structuringElement, new Point(-1, -1), 1, BorderType.Reflect, new MCvScalar(255));
+            structuringElement.Dispose();
 
             return cvImage;
         }
@@ -703,16 +703,16 @@ namespace CyberScExtend
             double rho = 1;
             double theta = Math.PI / 180 / 2;   // .5 degree resolution
             int threshold = 40;
-            double minLineWidth = 50;
+            double houghMinLineLength = 50;
             double minLineLength = Math.Max(50, imageDiag * 0.05);
-            double maxLineWidth = imageDiag * 0.8;
+            double maxLineLength = imageDiag * 0.8;
             double gap = 10;
 
             // Hough is called with the fixed 50 px minimum. The diagonal-based minimum and maximum
             // are applied below to each segment.
             var lineSegments = cannyEdges.HoughLinesBinary(
                 rho, theta,
-                threshold, minLineWidth, gap
+                threshold, houghMinLineLength, gap
                 )[0];
             grayImage.Dispose();
             cannyEdges.Dispose();
@@ -722,10 +722,10 @@ namespace CyberScExtend
 
             foreach (var lineSeg in lineSegments)
             {
-                double x1 = lineSeg.P2.X - lineSeg.P1.X;
-                double y1 = lineSeg.P2.Y - lineSeg.P1.Y;
-                double angle = Math.Atan2(y1, x1);
-                double lineLength = Math.Sqrt(y1 * y1 + x1 * x1);
+                double dx = lineSeg.P2.X - lineSeg.P1.X;
+                double dy = lineSeg.P2.Y - lineSeg.P1.Y;
+                double angle = Math.Atan2(dy, dx);
+                double lineLength = Math.Sqrt(dy * dy + dx * dx);
 
                 double angleDegMid = Math.Abs(angle * 180.0 / Math.PI);
                 // Only segments within 15° of horizontal are kept, in either direction.
@@ -736,7 +736,7 @@ namespace CyberScExtend
                 if (angleDegMid > 90) angle = angle > 0 ? angle - Math.PI : angle + Math.PI;
                  
                 // Reject short lines (noise) and extremely long ones (probably artifacts)
-                if (lineLength < minLineLength || lineLength > maxLineWidth) continue;
+                if (lineLength < minLineLength || lineLength > maxLineLength) continue;
 
                 // Weight by line length
                 double weight = lineLength;
@@ -816,12 +816,12 @@ namespace CyberScExtend
             // Detect which edges have strips
             var (topL, isTopNarrow) = MeasureBlackEdgeThickness(image, EdgeSide.Top, maxSamples, maxBorder, 60);
             var (bottomL, isBottomNarrow) = MeasureBlackEdgeThickness(image, EdgeSide.Bottom, maxSamples, maxBorder, 60);
-            var (leftL, isleftNarrow) = MeasureBlackEdgeThickness(image, EdgeSide.Left, maxSamples, maxBorder, 60);
+            var (leftL, isLeftNarrow) = MeasureBlackEdgeThickness(image, EdgeSide.Left, maxSamples, maxBorder, 60);
             var (rightL, isRightNarrow) = MeasureBlackEdgeThickness(image, EdgeSide.Right, maxSamples, maxBorder, 60);
 
 
             DebugWriteLine($"[ReplaceBlackEdges_BorderFillStrip]: TopThickness={topL}, Bottom={bottomL}, left={leftL}, Right={rightL}", false);
-            DebugWriteLine($"[ReplaceBlackEdges_BorderFillStrip]: isTopNarrow={isTopNarrow}, isBottomNarrow={isBottomNarrow}, isleftNarrow={isleftNarrow}, isRightNarrow={isRightNarrow}", false);
+            DebugWriteLine($"[ReplaceBlackEdges_BorderFillStrip]: isTopNarrow={isTopNarrow}, isBottomNarrow={isBottomNarrow}, isleftNarrow={isLeftNarrow}, isRightNarrow={isRightNarrow}", false);
 
 
             int width = image.Width;
@@ -875,7 +875,7 @@ namespace CyberScExtend
             }
 
             // Fill left edge
-            if (isleftNarrow)
+            if (isLeftNarrow)
             {
                 for (int x = 0; x < leftL + edgePadding; x++)
                 {

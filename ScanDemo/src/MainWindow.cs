@@ -27,7 +27,7 @@ namespace ScanDemo
         private int m_currentImageIndex = -1;
         ColorPalette m_greyPalette;
 
-        CpuEater m_cputEater = new CpuEater();
+        CpuEater m_cpuEater = new CpuEater();
 
         private bool m_Scanner_Needs_Reset = true;
         private string m_errorMsg = "";
@@ -327,13 +327,13 @@ namespace ScanDemo
         /// </summary>
         private void loadBtn_Click(object sender, EventArgs e)
         {
-            if (m_cputEater.IsRunning)
+            if (m_cpuEater.IsRunning)
             {
-                m_cputEater.Stop();
+                m_cpuEater.Stop();
             }
             else
             {
-                m_cputEater.Run();
+                m_cpuEater.Run();
             }
         }
 

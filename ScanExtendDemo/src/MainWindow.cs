@@ -25,7 +25,7 @@ namespace ScanExtendDemo
         private const int MAXIMAGES = 20;
         List<Bitmap> m_images = new List<Bitmap>(MAXIMAGES);
         int m_currentImageIndex = -1;
-        CpuEater m_cputEater = new CpuEater();
+        CpuEater m_cpuEater = new CpuEater();
         bool m_Scanner_Needs_Reset = true;        // Flag to indicate scanner config is changed and scanner has not been reset
         string m_errorMsg = "";
         string m_statusMsg = "  ==>  Scanner not Configured";
@@ -427,13 +427,13 @@ namespace ScanExtendDemo
 
         private void loadBtn_Click(object sender, EventArgs e)
         {
-            if (m_cputEater.IsRunning)
+            if (m_cpuEater.IsRunning)
             {
-                m_cputEater.Stop();
+                m_cpuEater.Stop();
             }
             else
             {
-                m_cputEater.Run();
+                m_cpuEater.Run();
             }
         }
 

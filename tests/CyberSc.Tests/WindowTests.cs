@@ -206,7 +206,7 @@ namespace ScannerTests
         {
             Run(windowType, (paper, window) =>
             {
-                var eater = Field(window, "m_cputEater");
+                var eater = Field(window, "m_cpuEater");
                 bool Running() => (bool)eater.GetType().GetProperty("IsRunning").GetValue(eater);
                 Click(window, "loadBtn");
                 Assert.True(Running());
