@@ -16,7 +16,7 @@ namespace CyberScExtend
     // Wrapper class for easy calling from C#
     public static class CyberSc
     {
-        #region DllImports (keeping original CyberSc.dll imports)
+        #region DllImports
         
         private const string DLL_NAME = "CyberSc.dll";
 
@@ -45,7 +45,7 @@ namespace CyberScExtend
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate void ErrorReportCallback(uint dwError, UIntPtr dwType);
 
-        // Enhanced callback delegate that provides processed image
+        // Callback delegate that provides the processed image
         public delegate void ProcessedScanCallback(Bitmap bitmap, ref CyberImg data, string barcode);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -113,7 +113,7 @@ namespace CyberScExtend
 
         #endregion
 
-        #region Public Wrapper Methods (unchanged API)
+        #region Public Wrapper Methods
 
         public static void SConfigPath(string configDir)
         {
@@ -143,7 +143,7 @@ namespace CyberScExtend
 
         #endregion
 
-        #region Enhanced Initialization Methods (NEW)
+        #region Initialization Methods
 
         /// <summary>
         /// Standard initialization - raw scan data callback only
@@ -312,7 +312,7 @@ namespace CyberScExtend
 
         #endregion
 
-        #region Core Image Processing Methods (now returns Bitmap directly to user)
+        #region Core Image Processing Methods
 
         /// <summary>
         /// Complete image processing pipeline that processes the scan directly and returns processed bitmap to user

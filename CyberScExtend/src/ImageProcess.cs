@@ -170,7 +170,7 @@ namespace CyberScExtend
 
             byte[,,] grayData = mask.Data;
 
-            // TEMP DEBUG: check if black row/column exists at image bounds
+            // Debug: check if black row/column exists at image bounds
             int testY = height - 100;
             int testX = width / 2;
             if (testY >= 0 && testY < height && testX >= 0 && testX < width)
