@@ -583,7 +583,7 @@ namespace CyberScExtend
                         // row wider than the bitmap row is truncated and a narrower one leaves the
                         // tail of the bitmap row as allocated. Example: source stride 1700 and
                         // bitmap stride 1704 copies 1700 bytes per row.
-                        Buffer.MemoryCopy(src + y * sourceStride, dst + y * bitmapData.Stride, (long)bitmapData.Stride, Math.Min(sourceStride, bitmapData.Stride));
+                        Buffer.MemoryCopy(src + y * sourceStride, dst + y * bitmapData.Stride, bitmapData.Stride, Math.Min(sourceStride, bitmapData.Stride));
                     }
                 }
 

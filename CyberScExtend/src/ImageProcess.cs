@@ -489,8 +489,8 @@ namespace CyberScExtend
             List<Point> sortedPoints = new List<Point>(points);
             sortedPoints.Sort((a, b) =>
             {
-                double distA = Math.Sqrt(Math.Pow((double)a.X, 2) + Math.Pow((double)a.Y, 2));
-                double distB = Math.Sqrt(Math.Pow((double)b.X, 2) + Math.Pow((double)b.Y, 2));
+                double distA = Math.Sqrt(Math.Pow(a.X, 2) + Math.Pow(a.Y, 2));
+                double distB = Math.Sqrt(Math.Pow(b.X, 2) + Math.Pow(b.Y, 2));
 
                 if (distA < distB) return -1;
                 else if (distA > distB) return 1;
@@ -978,7 +978,7 @@ namespace CyberScExtend
 
             // When sampleCount is 0 this is NaN. The return further down turns that case into (0,
             // false).
-            double meanThickness = (double)sum / (double)sampleCount;
+            double meanThickness = (double)sum / sampleCount;
 
             // calculate standard deviation
             double median = (minThickness + maxThickness) / 2;

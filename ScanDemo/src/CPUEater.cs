@@ -67,7 +67,7 @@ namespace ScanDemo
                 // A new Random each pass keeps every iteration doing extra allocation work.
                 System.Random rand = new System.Random();
                 int i = rand.Next();
-                double d = System.Math.Sqrt(System.Math.Sqrt((double)i));
+                double d = System.Math.Sqrt(System.Math.Sqrt(i));
                 sum += d;
             }
         }

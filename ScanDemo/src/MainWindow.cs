@@ -94,10 +94,8 @@ namespace ScanDemo
             // No part-scan stages and no part callback are registered here; partScanBtn_Click
             // installs them later.
             int[] partPercents = new int[0];
-            
-            int nPercenterCount = partPercents.Length;
 
-            CyberCs.ScSetupPartScan(partPercents, nPercenterCount, null);
+            CyberCs.ScSetupPartScan(partPercents, partPercents.Length, null);
 
             // The version is packed one byte per part: 0x00030201 gives hardware 1, driver 2 and
             // DLL 3. A result of zero means the init failed.
@@ -164,7 +162,7 @@ namespace ScanDemo
             catch (Exception ex)
             {
                 m_statusMsg = "  ==>  Config Problem ";
-                m_errorMsg = "  ==>  " + ex.Message.ToString();
+                m_errorMsg = "  ==>  " + ex.Message;
                 // Any failure while configuring forces a full re-init on the next click.
                 m_Scanner_Needs_Reset = true;
             }
@@ -310,8 +308,7 @@ namespace ScanDemo
         private void partScanBtn_Click(object sender, EventArgs e)
         {
             int[] partPercents = new int[3] { 100, 100, 100 };
-            int len = partPercents.Length;
-            CyberCs.ScSetupPartScan(partPercents, len, m_partImageCallback);
+            CyberCs.ScSetupPartScan(partPercents, partPercents.Length, m_partImageCallback);
             // Flagged for reset so the next Ready click re-runs InitScanner, which registers zero
             // part-scan stages again.
             m_Scanner_Needs_Reset = true;
@@ -340,8 +337,7 @@ namespace ScanDemo
         private void paperStatusTm_Tick(object sender, EventArgs e)
         {
             // Non-zero if paper is present
-            int paperPresent;
-            paperPresent = CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_PAPER, 0);
+            int paperPresent = CyberCs.ScSCalibrate(ConfigSettings.CV_CAL_PAPER, 0);
 
             if ( paperPresent != 0 )
             {

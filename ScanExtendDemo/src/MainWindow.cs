@@ -235,7 +235,7 @@ namespace ScanExtendDemo
             catch (Exception ex)
             {
                 m_statusMsg = "  ==>  Config Problem ";
-                m_errorMsg = "  ==>  " + ex.Message.ToString();
+                m_errorMsg = "  ==>  " + ex.Message;
                 // Any setup failure forces a full re-init on the next press.
                 m_Scanner_Needs_Reset = true;
             }
@@ -354,7 +354,7 @@ namespace ScanExtendDemo
             }
             // The width follows from the box height. A 1700x2200 scan in a 758-high box gives 758
             // × 0.7727 = 585.7, truncated to 585.
-            float imageAspectRatio = (float)image.Width / (float)image.Height;
+            float imageAspectRatio = image.Width / (float)image.Height;
             // We know we won't go vertical so resize by height
             Bitmap scaled = new Bitmap(image, (int)(scannedImageBox.Size.Height * imageAspectRatio),
                 scannedImageBox.Size.Height);
@@ -374,9 +374,9 @@ namespace ScanExtendDemo
                 {
                     scannedImageBox.Image.Dispose();    // attempt to save memory
                 }
-                float imageAspectRatio = (float)image.Width / (float)image.Height;
+                float imageAspectRatio = image.Width / (float)image.Height;
                 // We know we won't go vertical so resize by height
-                Bitmap scaled = new Bitmap(image, (int)((float)scannedImageBox.Size.Height * imageAspectRatio),
+                Bitmap scaled = new Bitmap(image, (int)(scannedImageBox.Size.Height * imageAspectRatio),
                     scannedImageBox.Size.Height);
                 scannedImageBox.Image = scaled;
 
@@ -395,9 +395,9 @@ namespace ScanExtendDemo
                 {
                     scannedImageBox.Image.Dispose();    // attempt to save memory
                 }
-                float imageAspectRatio = (float)image.Width / (float)image.Height;
+                float imageAspectRatio = image.Width / (float)image.Height;
                 // Always resize by height, we know we won't go vertical
-                Bitmap scaled = new Bitmap(image, (int)((float)scannedImageBox.Size.Height * imageAspectRatio),
+                Bitmap scaled = new Bitmap(image, (int)(scannedImageBox.Size.Height * imageAspectRatio),
                     scannedImageBox.Size.Height);
                 scannedImageBox.Image = scaled;
                 nextImageBtn.Enabled = m_currentImageIndex < m_images.Count - 1;
@@ -439,8 +439,7 @@ namespace ScanExtendDemo
 
         private void paperStatusTm_Tick(object sender, EventArgs e)
         {
-            int paperPresent;
-            paperPresent = CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_PAPER, UIntPtr.Zero);
+            int paperPresent = CyberSc.SCalibrate((int)ConfigSettings.CV_CAL_PAPER, UIntPtr.Zero);
             // A non-zero CV_CAL_PAPER result is shown as paper present.
             if (paperPresent != 0)
                 paperLbl.Text = "Paper Detected " + m_statusMsg + m_errorMsg;
