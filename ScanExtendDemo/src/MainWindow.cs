@@ -613,7 +613,7 @@ namespace ScanExtendDemo
             {
                 image.Palette = m_greyPalette;
             }
-            // images are rotated 1800~upside down from the physical scan direction. 			
+            // images are rotated 180° (upside down) from the physical scan direction.
             image.RotateFlip(RotateFlipType.Rotate180FlipX);
             this.Invoke(new Action(() =>
             {
@@ -642,7 +642,7 @@ namespace ScanExtendDemo
             {
                 image.Palette = m_greyPalette;
             }
-            // images are rotated 1800~upside down from the physical scan direction. 			
+            // images are rotated 180° (upside down) from the physical scan direction.
             image.RotateFlip(RotateFlipType.Rotate180FlipX);
             this.Invoke(new Action(() =>
             {
